@@ -1,0 +1,21 @@
+using System.Reflection;
+
+namespace FTSWTool.Tests
+{
+    /// <summary>
+    /// Runs NUnit's console runner on this assembly from its own folder, so that
+    /// Application.StartupPath, where the tool keeps its files, is the test output folder.
+    /// </summary>
+    static class TestMain
+    {
+        static int Main(string[] args)
+        {
+            string[] runnerArgs = new string[args.Length + 3];
+            runnerArgs[0] = Assembly.GetExecutingAssembly().Location;
+            runnerArgs[1] = "-nologo";
+            runnerArgs[2] = "-domain=None";
+            args.CopyTo(runnerArgs, 3);
+            return NUnit.ConsoleRunner.Runner.Main(runnerArgs);
+        }
+    }
+}

@@ -15,7 +15,10 @@ namespace FTSWTool.Tests
             runnerArgs[1] = "-nologo";
             runnerArgs[2] = "-domain=None";
             args.CopyTo(runnerArgs, 3);
-            return NUnit.ConsoleRunner.Runner.Main(runnerArgs);
+            int result = NUnit.ConsoleRunner.Runner.Main(runnerArgs);
+            // Threads left by the forms and the pedals' readers must not keep the run alive.
+            System.Environment.Exit(result);
+            return result;
         }
     }
 }

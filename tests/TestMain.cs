@@ -8,6 +8,9 @@ namespace FTSWTool.Tests
     /// </summary>
     static class TestMain
     {
+        [System.Runtime.InteropServices.DllImport("libc")]
+        private static extern void _exit(int status);
+
         static int Main(string[] args)
         {
             string[] runnerArgs = new string[args.Length + 3];
@@ -16,8 +19,10 @@ namespace FTSWTool.Tests
             runnerArgs[2] = "-domain=None";
             args.CopyTo(runnerArgs, 3);
             int result = NUnit.ConsoleRunner.Runner.Main(runnerArgs);
-            // Threads left by the forms and the pedals' readers must not keep the run alive.
-            System.Environment.Exit(result);
+            // Threads left in native calls by the forms and the stand-in must not keep the run
+            // alive, and Mono's own shutdown waits for them.
+            System.Console.Out.Flush();
+            _exit(result);
             return result;
         }
     }

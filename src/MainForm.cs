@@ -2196,9 +2196,9 @@ namespace FTSWTool
 			// selected item drops the selection, so it is set again with the handler muted.
 			if (itemName != targetComboBox.Text)
 			{
+				ignoreTargetComboBoxSelectedIndexChanged = true;
 				targetComboBox.Items.Insert(selectedIndex, itemName);
 				targetComboBox.Items.RemoveAt(selectedIndex + 1);
-				ignoreTargetComboBoxSelectedIndexChanged = true;
 				targetComboBox.SelectedIndex = selectedIndex;
 				ignoreTargetComboBoxSelectedIndexChanged = false;
 			}
@@ -2241,7 +2241,9 @@ namespace FTSWTool
 			}
 
 			// Each entry is rewritten in place by insert and remove, which keeps the count and
-			// indices unchanged. The selection is restored afterwards with the handler muted.
+			// indices unchanged. The handler stays muted throughout, since the insert and remove
+			// can move the selection, and the selection is restored afterwards.
+			ignoreTargetComboBoxSelectedIndexChanged = true;
 			for (int i = 0; i < targetComboBox.Items.Count; i++)
 			{
 				string title = targetComboBox.Items[i].ToString();
@@ -2256,7 +2258,6 @@ namespace FTSWTool
 				targetComboBox.Items.RemoveAt(i + 1);
 			}
 
-			ignoreTargetComboBoxSelectedIndexChanged = true;
 			targetComboBox.SelectedIndex = targetIndex;
 			ignoreTargetComboBoxSelectedIndexChanged = false;
 		}

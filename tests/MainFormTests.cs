@@ -113,6 +113,27 @@ namespace FTSWTool.Tests
         }
 
         [Test]
+        public void SavedTemplateSelectedAfterTheCurrentDeviceShowsItsLayout()
+        {
+            Harness.Plug(Harness.RS28H, "");
+            OpenForm();
+            TemplateList templateList = Harness.Get<TemplateList>(form, "templateList");
+            Template template = new Template();
+            template.CopyTemplate(templateList.GetDefaultTemplate());
+            template.currentDevice = "RS28H";
+            template.GetTemplateDevice("RS28H").buttonList[0].shortCut.keyCodeList[0] = 0x1D;
+            Assert.IsTrue(templateList.AddTemplate(template, "Office"));
+
+            // As Save As does once the new template is stored.
+            Harness.Call(form, "ResetTargetComboBox", "Office");
+            Application.DoEvents();
+            Assert.AreEqual("Office", TargetComboBox.Text);
+            Assert.AreEqual(3, ShortCutListView.Items.Count);
+            Assert.AreEqual("[Z]", ShortCutListView.Items[0].SubItems[2].Text);
+            Assert.IsTrue(templateList.RemoveTemplate("Office"));
+        }
+
+        [Test]
         public void TestTabLogsTheMatchingPedalShortcut()
         {
             Harness.Plug(Harness.RS28H, "");

@@ -1174,14 +1174,7 @@ namespace FTSWTool
             {
                 return defaultTemplate;
             }
-            foreach (Template template in templateList)
-            {
-                if (template.GetTitle() == title)
-                {
-                    return template;
-                }
-            }
-            return null;
+            return templateList.Find(template => template.GetTitle() == title);
         }
 
         // デバイスのテンプレートタイトル一覧 : デフォルトが先頭
@@ -1210,14 +1203,7 @@ namespace FTSWTool
         // 保存済みテンプレートにタイトルがあるか
         public bool ContainTemplateTitle(string title)
         {
-            foreach (Template template in templateList)
-            {
-                if (template.GetTitle() == title)
-                {
-                    return true;
-                }
-            }
-            return false;
+            return templateList.Exists(template => template.GetTitle() == title);
         }
 
         // 使用できないタイトルか

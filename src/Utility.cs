@@ -23,11 +23,6 @@ namespace FTSWTool
             string myMethod = String.Format(@"({0}:{1})", className, MethodBase.GetCurrentMethod().Name);
             DebugLog.TraceDbg(myMethod);
 
-            if(hMutex != IntPtr.Zero)
-            {
-                return false;
-            }
-
             IntPtr handle = Win32API.CreateMutex(IntPtr.Zero, true, MUTEX_NAME);
             int error = Marshal.GetLastWin32Error();
             if(handle == IntPtr.Zero)

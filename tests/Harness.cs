@@ -74,7 +74,7 @@ namespace FTSWTool.Tests
             timer.Interval = 100;
             timer.Tick += (sender, e) =>
             {
-                foreach (Form form in new List<Form>(Application.OpenForms.Count > 0 ? AllForms() : new List<Form>()))
+                foreach (Form form in AllForms())
                 {
                     MessageForm messageForm = form as MessageForm;
                     if (messageForm != null && messageForm.Visible)

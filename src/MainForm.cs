@@ -668,8 +668,9 @@ namespace FTSWTool
 			keyboardHook.RegisterKeyboardHook(this.Handle, false);
 
 			// Focus may arrive with a row already selected, in which case editing resumes on that
-			// row.
-			if (shortCutKeyListView.SelectedItems.Count > 0)
+			// row. Mono also raises Enter on every click inside the list, with no Leave before it;
+			// a row already in edit is then not reloaded, so its edit is kept.
+			if (shortCutKeyListView.SelectedItems.Count > 0 && editListViewRow == -1)
 			{
 				StartShortCutKeyEdit();
 			}

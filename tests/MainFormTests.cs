@@ -113,6 +113,31 @@ namespace FTSWTool.Tests
         }
 
         [Test]
+        public void EditedRowKeepsItsEditWhenAnotherRowIsClicked()
+        {
+            Harness.Plug(Harness.RS28H, "");
+            OpenForm();
+
+            ShortCutListView.Focus();
+            ShortCutListView.Items[0].Selected = true;
+            Harness.Call(form, "listViewClearButton_Click", null, EventArgs.Empty);
+            PostKey(0x0401, Keys.F5, 0x3F);
+            PostKey(0x0402, Keys.F5, 0x3F);
+            Assert.IsTrue(Harness.WaitFor(() => ShortCutListView.Items[0].SubItems[2].Text == "[F5]"));
+
+            // A click on another row under Mono: Enter while the row is in edit, then the
+            // selection moves.
+            Harness.Call(form, "shortCutKeyListView_Enter", null, EventArgs.Empty);
+            ShortCutListView.Items[0].Selected = false;
+            ShortCutListView.Items[1].Selected = true;
+            Assert.AreEqual("[F5]", ShortCutListView.Items[0].SubItems[2].Text);
+
+            ShortCutListView.Items[1].Selected = false;
+            Harness.Call(form, "transferButton_Click", null, EventArgs.Empty);
+            StringAssert.Contains("button1=07 01 00 3e 00", File.ReadAllText(Harness.PedalPath(Harness.RS28H)));
+        }
+
+        [Test]
         public void SavedTemplateSelectedAfterTheCurrentDeviceShowsItsLayout()
         {
             Harness.Plug(Harness.RS28H, "");

@@ -111,26 +111,27 @@ namespace FTSWTool
                     if(xmlTextReader.NodeType == XmlNodeType.Element)
                     {
                         // Elements are matched by name at any depth. A flag stays set until its
-                        // end tag, and every text node met meanwhile is assigned to that field.
+                        // end tag, and every text node met meanwhile is assigned to that field. An
+                        // empty element (<Language />) has no end tag, so it sets no flag.
                         if(xmlTextReader.Name == ELEMENT_SETTINGS)
                         {
                             isSettings = true;
                         }
                         if(xmlTextReader.Name == ELEMENT_LANGUAGE)
                         {
-                            isLanguage = true;
+                            isLanguage = !xmlTextReader.IsEmptyElement;
                         }
                         if(xmlTextReader.Name == ELEMENT_WRITINGMODEMSG)
                         {
-                            isWritingModeMsg = true;
+                            isWritingModeMsg = !xmlTextReader.IsEmptyElement;
                         }
                         if(xmlTextReader.Name == ELEMENT_LASTSELECTEDDEVICE)
                         {
-                            isLastSelectedDevice = true;
+                            isLastSelectedDevice = !xmlTextReader.IsEmptyElement;
                         }
                         if(xmlTextReader.Name == ELEMENT_LASTSELECTEDTEMPLATE)
                         {
-                            isLastSelectedTemplate = true;
+                            isLastSelectedTemplate = !xmlTextReader.IsEmptyElement;
                         }
 
                         //属性があるかどうか調べて処理する

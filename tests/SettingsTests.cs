@@ -40,6 +40,24 @@ namespace FTSWTool.Tests
         }
 
         [Test]
+        public void EmptyValuesAreLoadedBackEmpty()
+        {
+            Settings settings = Settings.GetInstance();
+            settings.language = string.Empty;
+            settings.writingModeMsg = 0;
+            settings.lastSelectedDevice = string.Empty;
+            settings.lastSelectedTemplate = "Office";
+            Assert.IsTrue(settings.SaveSettings());
+
+            Assert.IsTrue(settings.LoadSettings());
+
+            Assert.AreEqual(string.Empty, settings.language);
+            Assert.AreEqual(0, settings.writingModeMsg);
+            Assert.AreEqual(string.Empty, settings.lastSelectedDevice);
+            Assert.AreEqual("Office", settings.lastSelectedTemplate);
+        }
+
+        [Test]
         public void MissingFileKeepsCurrentValues()
         {
             Settings settings = Settings.GetInstance();

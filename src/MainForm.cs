@@ -491,7 +491,10 @@ namespace FTSWTool
 							if (!TransferSettingsToFootSwitch()) {
 								DebugLog.TraceErr(string.Format("{0} Failed to transfer settings", methodName));
 							}
-							ShowFloatingMessage(Localize.GetString("IDS_Message_Setting_complete"), 1000);
+							else
+							{
+								ShowFloatingMessage(Localize.GetString("IDS_Message_Setting_complete"), 1000);
+							}
 						}
 						else if (ret == DialogResult.Cancel)
 						{
@@ -3243,12 +3246,18 @@ namespace FTSWTool
 				{
 					string deviceName = ConvertDeviceComboBoxItemToDeviceName(deviceComboBox.Text);
 					// Writes the working copy only when the pedal matches the selected device,
-					// after a 500 ms pause.
+					// after a 500 ms pause. A failed write asks for the pedal to be plugged in again.
 					if (footSwitch.deviceName == deviceName)
 					{
 						System.Threading.Thread.Sleep(500);
-						TransferSettingsToFootSwitch();
-						ShowFloatingMessage(Localize.GetString("IDS_Message_Complete"), 0);
+						if (TransferSettingsToFootSwitch())
+						{
+							ShowFloatingMessage(Localize.GetString("IDS_Message_Complete"), 0);
+						}
+						else
+						{
+							ShowFloatingMessage(Localize.GetString("IDS_Message_Reconnect_FootSwitch"), 0);
+						}
 					}
 					else
 					{
@@ -3382,11 +3391,13 @@ namespace FTSWTool
 			if (!footSwitch.WriteShortCutKey())
 			{
 				DebugLog.TraceErr(string.Format("{0} Failed to write shortcut key", methodName));
+				return false;
 			}
 
 			if (!footSwitch.WriteDefaultUsbMode())
 			{
 				DebugLog.TraceErr(string.Format("{0} Failed to write default USB mode", methodName));
+				return false;
 			}
 
 			// The pedal's copy has just changed, so the edited mark is recomputed.

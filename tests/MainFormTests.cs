@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Reflection;
 using System.Windows.Forms;
 using NUnit.Framework;
 
@@ -135,6 +136,19 @@ namespace FTSWTool.Tests
             ShortCutListView.Items[1].Selected = false;
             Harness.Call(form, "transferButton_Click", null, EventArgs.Empty);
             StringAssert.Contains("button1=07 01 00 3e 00", File.ReadAllText(Harness.PedalPath(Harness.RS28H)));
+        }
+
+        [Test]
+        public void TransferToAnUnpluggedPedalShowsNoCompletion()
+        {
+            Harness.Plug(Harness.RS28H, "");
+            OpenForm();
+            FloatingMsgForm.CloseFloatingMessage();
+
+            // Unplugged before the window hears of it: the write fails.
+            File.Delete(Harness.PedalPath(Harness.RS28H));
+            Harness.Call(form, "transferButton_Click", null, EventArgs.Empty);
+            Assert.IsNull(typeof(FloatingMsgForm).GetField("floatingMsgForm", BindingFlags.NonPublic | BindingFlags.Static).GetValue(null));
         }
 
         [Test]

@@ -480,9 +480,10 @@ namespace FTSWTool
                         return false;
                     }
 
-                    FileStream fs = new FileStream(filePath, FileMode.Create, FileAccess.Write);
+                    FileStream fs = null;
                     try
                     {
+                        fs = new FileStream(filePath, FileMode.Create, FileAccess.Write);
                         fs.Write(srcBuf, 0, srcBuf.Length);
                     }
                     catch (Exception ex)
@@ -492,7 +493,7 @@ namespace FTSWTool
                     }
                     finally
                     {
-                        fs.Close();
+                        if (fs != null) fs.Close();
                     }
                 }
                 filePath = Path.Combine(langDirPath, HELPADMIN_FILENAME);
@@ -538,9 +539,10 @@ namespace FTSWTool
                         return false;
                     }
 
-                    FileStream fs = new FileStream(filePath, FileMode.Create, FileAccess.Write);
+                    FileStream fs = null;
                     try
                     {
+                        fs = new FileStream(filePath, FileMode.Create, FileAccess.Write);
                         fs.Write(srcBuf, 0, srcBuf.Length);
                     }
                     catch (Exception ex)
@@ -550,7 +552,7 @@ namespace FTSWTool
                     }
                     finally
                     {
-                        fs.Close();
+                        if (fs != null) fs.Close();
                     }
                 }
                 filePath = Path.Combine(langDirPath, TRADEMARKS_FILENAME);
@@ -596,9 +598,10 @@ namespace FTSWTool
                         return false;
                     }
 
-                    FileStream fs = new FileStream(filePath, FileMode.Create, FileAccess.Write);
+                    FileStream fs = null;
                     try
                     {
+                        fs = new FileStream(filePath, FileMode.Create, FileAccess.Write);
                         fs.Write(srcBuf, 0, srcBuf.Length);
                     }
                     catch (Exception ex)
@@ -608,7 +611,7 @@ namespace FTSWTool
                     }
                     finally
                     {
-                        fs.Close();
+                        if (fs != null) fs.Close();
                     }
                 }
             }

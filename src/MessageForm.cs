@@ -182,6 +182,14 @@ namespace FTSWTool
             {
                 g.DrawIcon(SystemIcons.Information, 0, 0);
             }
+            else if(this.icon == MessageBoxIcon.Hand)
+            {
+                g.DrawIcon(SystemIcons.Error, 0, 0);
+            }
+            else if(this.icon == MessageBoxIcon.Question)
+            {
+                g.DrawIcon(SystemIcons.Question, 0, 0);
+            }
             // Only the Graphics is released here; the picture box keeps the bitmap.
             g.Dispose();
             this.iconPictureBox.Image = bitmap;
@@ -266,7 +274,9 @@ namespace FTSWTool
             msgForm.caption = caption;
             msgForm.buttons = buttons;
             msgForm.icon = icon;
-            return msgForm.ShowDialog();
+            DialogResult result = msgForm.ShowDialog();
+            msgForm.Dispose();
+            return result;
         }
         /// <summary>
         /// メッセージボックス
@@ -281,7 +291,9 @@ namespace FTSWTool
             msgForm.buttons = buttons;
             msgForm.icon = icon;
             msgForm.defaultButton = defaultButton;
-            return msgForm.ShowDialog();
+            DialogResult result = msgForm.ShowDialog();
+            msgForm.Dispose();
+            return result;
         }
         #endregion
 

@@ -132,18 +132,17 @@ namespace FTSWTool
         }
 
         /// <summary>
-        /// Runs on the read thread, only for accepted read responses. data[9] is the item ID
-        /// (OFFSET_READ_ITEMID).
+        /// Runs on the read thread, only for accepted read responses.
         /// </summary>
         private void ParseReadResponseData(byte[] data, uint dataSize) {
             DebugLog.TraceDbg(string.Format("({0}:{1})", className, MethodBase.GetCurrentMethod().Name));
 
             // The length byte sits at offset 10 and the text starts at offset 11.
-            if (data[9] == ITEMID_RECORDER_SERIAL_ID) {
-                serialId = Encoding.UTF8.GetString(data, OFFSET_WRITE_TRANSFER_LENGTH, data[OFFSET_READ_DATA]);
+            if (data[OFFSET_READ_ITEMID] == ITEMID_RECORDER_SERIAL_ID) {
+                serialId = Encoding.UTF8.GetString(data, OFFSET_READ_DATA + sizeof(byte), data[OFFSET_READ_DATA]);
                 DebugLog.TraceDbg(serialId);
             }
-            else if (data[9] == ITEMID_SHORTCUT_KEY) {
+            else if (data[OFFSET_READ_ITEMID] == ITEMID_SHORTCUT_KEY) {
                 // Shortcut data from offset 10: button id, page, type, modifiers, a reserved byte,
                 // then key codes from offset 15.
                 int curData = OFFSET_READ_DATA;
@@ -198,7 +197,7 @@ namespace FTSWTool
                 templateDevice.buttonList.Add(templateButton);
                 templateDevice.SortTemplateButtonList();
             }
-            else if (data[9] == ITEMID_DEFAULT_USB_MODE) {
+            else if (data[OFFSET_READ_ITEMID] == ITEMID_DEFAULT_USB_MODE) {
                 templateDevice.defaultUsbMode = data[OFFSET_READ_DATA];
             }
         }

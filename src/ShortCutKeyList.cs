@@ -311,7 +311,7 @@ namespace FTSWTool
             keyInfo.winKey = (Keys)virtualKey;
             // Keyboard-page entries carry exactly one usage byte, and GetKeyInfo(byte) reads only
             // usageIds[0].
-            keyInfo.usagePage = 0x07;
+            keyInfo.usagePage = Common.USAGEPAGE_KBD;
             keyInfo.usageIds.Add(usageId);
 
             // キーリストに情報を追加
@@ -333,7 +333,7 @@ namespace FTSWTool
             keyInfo = new KeyInfo();
             keyInfo.scanCode = 0;
             keyInfo.winKey = winKey;
-            keyInfo.usagePage = 0x07;
+            keyInfo.usagePage = Common.USAGEPAGE_KBD;
             keyInfo.usageIds.Add(usageId);
 
             // キーリストに情報を追加
@@ -355,7 +355,7 @@ namespace FTSWTool
             keyInfo = new KeyInfo();
             keyInfo.scanCode = 0;
             keyInfo.winKey = winKey;
-            keyInfo.usagePage = 0x0C;
+            keyInfo.usagePage = Common.USAGEPAGE_CONSUMER;
             // Consumer usages are stored as two bytes, low byte first. For example, 0x18A becomes
             // [0x8A, 0x01] and 0xE9 becomes [0xE9, 0x00]. GetKeyInfo(short) compares the bytes in
             // the same order.
@@ -408,7 +408,7 @@ namespace FTSWTool
                 targetKeyInfo = keyInfoList[no];
                 // Only keyboard-page entries are considered, so a consumer usage with the same low
                 // byte is never returned here.
-                if ((targetKeyInfo.usagePage == 0x07)
+                if ((targetKeyInfo.usagePage == Common.USAGEPAGE_KBD)
                  && (targetKeyInfo.usageIds.Count > 0) && (usageId == targetKeyInfo.usageIds[0]))
                 {
                     break;
@@ -437,7 +437,7 @@ namespace FTSWTool
                 targetKeyInfo = keyInfoList[no];
                 // Both bytes must match: (short)0x18A matches only the entry holding [0x8A, 0x01].
                 // Count > 1 guards the read of usageIds[1].
-                if ((targetKeyInfo.usagePage == 0x0C)
+                if ((targetKeyInfo.usagePage == Common.USAGEPAGE_CONSUMER)
                  && (targetKeyInfo.usageIds.Count > 1) && (((usageId & 0xFF) == targetKeyInfo.usageIds[0]))
                  && (((usageId >> 8) & 0xFF) == targetKeyInfo.usageIds[1]))
                 {

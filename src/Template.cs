@@ -11,7 +11,7 @@ namespace FTSWTool
     class TemplateShortCut
     {
         // HIDキーボードページ、HIDコンシューマページ
-        public byte page = 0x07;
+        public byte page = Common.USAGEPAGE_KBD;
 
         // 押下したタイミングで検出(01)、離したタイミングで検出(02)
         public byte type = 0;
@@ -85,7 +85,7 @@ namespace FTSWTool
         {
             // Restores the same values as the field initializers, so a cleared shortcut compares
             // equal to a new one.
-            this.page = 0x07;
+            this.page = Common.USAGEPAGE_KBD;
             this.type = 0;
             this.modifierKeys = 0;
             this.keyCodeList.Clear();
@@ -119,10 +119,10 @@ namespace FTSWTool
         }
 
         // 比較
-        public bool EqualTemplateButton(TemplateButton srcTemplateButton)
+        public bool EqualTemplateButton(TemplateButton templateButton)
         {
             // ID：相違
-            if (this.id != srcTemplateButton.id)
+            if (this.id != templateButton.id)
             {
                 // Buttons are equal only when both the id and the whole shortcut, including page
                 // and type, match.
@@ -130,7 +130,7 @@ namespace FTSWTool
             }
 
             // ショートカットキー：相違
-            if (!this.shortCut.EqualTemplateShortCut(srcTemplateButton.shortCut))
+            if (!this.shortCut.EqualTemplateShortCut(templateButton.shortCut))
             {
                 return false;
             }

@@ -13,18 +13,18 @@ namespace FTSWTool
     {
         public ListViewButton (ListView listView, int editRow, int editIndex, int width)
         {
-            string s = String.Format("({0}:{1})", className, MethodBase.GetCurrentMethod().Name);
+            string myMethod = String.Format("({0}:{1})", className, MethodBase.GetCurrentMethod().Name);
 
             if (listView.Items.Count <= editRow)
             {
-                DebugLog.TraceErr(String.Format("{0} parameter error, editRow={1}", s, editRow));
+                DebugLog.TraceErr(String.Format("{0} parameter error, editRow={1}", myMethod, editRow));
                 return;
             }
             ListViewItem li = listView.Items[editRow];
 
             if (li.SubItems.Count <= editIndex)
             {
-                DebugLog.TraceErr(String.Format("{0} parameter error, editIndex={1}", s, editIndex));
+                DebugLog.TraceErr(String.Format("{0} parameter error, editIndex={1}", myMethod, editIndex));
                 return;
             }
 

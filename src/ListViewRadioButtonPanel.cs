@@ -20,11 +20,11 @@ namespace FTSWTool
 
         public ListViewRadioButtonPanel(ListView listView, int row, int startColumn, int numOfButton)
         {
-            string s = String.Format("({0}:{1})", className, MethodBase.GetCurrentMethod().Name);
+            string myMethod = String.Format("({0}:{1})", className, MethodBase.GetCurrentMethod().Name);
 
             if (listView.Items.Count <= 0)
             {
-                DebugLog.TraceErr(String.Format("{0} ListView count error", s));
+                DebugLog.TraceErr(String.Format("{0} ListView count error", myMethod));
                 return;
             }
 
@@ -42,7 +42,7 @@ namespace FTSWTool
             // 3 buttons needs at least 5.
             if (li.SubItems.Count < (startColumn + numOfButton))
             {
-                DebugLog.TraceErr(String.Format("{0} parameter error, startColumn={1}, numOfColumn={2}", s, startColumn, numOfButton));
+                DebugLog.TraceErr(String.Format("{0} parameter error, startColumn={1}, numOfColumn={2}", myMethod, startColumn, numOfButton));
                 return;
             }
 
@@ -103,7 +103,7 @@ namespace FTSWTool
                     rb.Height = height;
                     rb.Top = top;
                     rb.Left = left;
-                    rb.CheckedChanged += new EventHandler(listViewRadioButtonPanel_CheckedChanged);
+                    rb.CheckedChanged += new EventHandler(radioButton_CheckedChanged);
                     rb.Show();
 
                     radioButtons[i] = rb;
@@ -111,7 +111,7 @@ namespace FTSWTool
             }
         }
 
-        void listViewRadioButtonPanel_CheckedChanged(object sender, EventArgs e)
+        void radioButton_CheckedChanged(object sender, EventArgs e)
         {
             DebugLog.TraceDbg(String.Format("({0}:{1})", className, MethodBase.GetCurrentMethod().Name));
 
@@ -139,13 +139,13 @@ namespace FTSWTool
 
         public void CheckRadioButton(int index)
         {
-            string s = String.Format("({0}:{1})", className, MethodBase.GetCurrentMethod().Name);
+            string myMethod = String.Format("({0}:{1})", className, MethodBase.GetCurrentMethod().Name);
 
-            DebugLog.TraceDbg(String.Format("{0} {1}", s, index));
+            DebugLog.TraceDbg(String.Format("{0} {1}", myMethod, index));
 
             if (radioButtons.Length <= index)
             {
-                DebugLog.TraceErr(String.Format("{0} parameter error", s));
+                DebugLog.TraceErr(String.Format("{0} parameter error", myMethod));
                 return;
             }
 

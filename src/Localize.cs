@@ -99,13 +99,13 @@ namespace FTSWTool
         /// </summary>
         private string GetSystemLanguage()
         {
-            string s = String.Format("({0}:{1})", className, MethodBase.GetCurrentMethod().Name);
-            DebugLog.TraceDbg(s);
+            string myMethod = String.Format("({0}:{1})", className, MethodBase.GetCurrentMethod().Name);
+            DebugLog.TraceDbg(myMethod);
 
             string language = LANGID_ENU;
 
             string engName = Application.CurrentCulture.EnglishName;
-            DebugLog.TraceDbg(String.Format("{0} engName={1}", s, engName));
+            DebugLog.TraceDbg(String.Format("{0} engName={1}", myMethod, engName));
                 
             foreach (LanguageInfo li in langInfoList)
             {
@@ -175,9 +175,7 @@ namespace FTSWTool
         /// </summary>
         private string GetCurrentHelpDirPath()
         {
-            string helpDirPath = string.Empty;
-
-            helpDirPath = Path.Combine(Application.StartupPath, HELPROOTDIRNAME);
+            string helpDirPath = Path.Combine(Application.StartupPath, HELPROOTDIRNAME);
 
             LanguageInfo li = GetCurrentLanguageInfo();
             if (li != null)
@@ -203,26 +201,26 @@ namespace FTSWTool
 
         public void CreateLocalizedDictionary(string languageId)
         {
-            string s = String.Format("({0}:{1})", className, MethodBase.GetCurrentMethod().Name);
-            DebugLog.TraceDbg(String.Format("{0} languageId={1}", s, languageId));
+            string myMethod = String.Format("({0}:{1})", className, MethodBase.GetCurrentMethod().Name);
+            DebugLog.TraceDbg(String.Format("{0} languageId={1}", myMethod, languageId));
 
             if (languageId.Length <= 0)
             {
-                DebugLog.TraceErr(String.Format("{0} Invalid languageId", s));
+                DebugLog.TraceErr(String.Format("{0} Invalid languageId", myMethod));
                 return;
             }
 
             LanguageInfo li = GetLanguageInfoWithLanguageId(languageId);
             if (li == null)
             {
-                DebugLog.TraceErr(String.Format("{0} Failed to get language info", s));
+                DebugLog.TraceErr(String.Format("{0} Failed to get language info", myMethod));
                 return;
             }
 
             byte[] srcBuf = FTSWTool.Properties.Resources.localizeStrings;
             if (srcBuf.Length==0)
             {
-                DebugLog.TraceErr(String.Format("{0} Failed to read localize file", s));
+                DebugLog.TraceErr(String.Format("{0} Failed to read localize file", myMethod));
                 return;
             }
 
@@ -232,7 +230,7 @@ namespace FTSWTool
             int column = 0;
             int line = 0;
             int columnNo = li.columnNo;
-            string index = String.Empty;
+            string stringId = String.Empty;
             string value = String.Empty;
             // Filled locally and swapped in only when non-empty, so a failed load never leaves a
             // half-filled map.
@@ -257,13 +255,13 @@ namespace FTSWTool
                 {
                     if (column == 0)
                     {
-                        // Field 0 comes first in each row, so index holds this row's id when the
+                        // Field 0 comes first in each row, so stringId holds this row's id when the
                         // language field is reached.
-                        index = GetUTF8StringFromBuffer(srcBuf, offset, length);
+                        stringId = GetUTF8StringFromBuffer(srcBuf, offset, length);
                     }
 
                     // Rows with an empty id are skipped.
-                    if ((column == columnNo) && (index.Length > 0))
+                    if ((column == columnNo) && (stringId.Length > 0))
                     {
                         value = GetUTF8StringFromBuffer(srcBuf, offset, length);
                         // An empty cell adds nothing, so GetLocalizedString returns NOTFOUNDSTRING
@@ -278,7 +276,7 @@ namespace FTSWTool
                             value = value.Trim(new char[]{'"'});
                             // A duplicate id in the table throws ArgumentException out of this
                             // method.
-                            dic.Add(index, value);
+                            dic.Add(stringId, value);
                         }
                     }
                 }
@@ -291,12 +289,12 @@ namespace FTSWTool
                     start ++;
                     column = 0;
                     line ++;
-                    index = string.Empty;
+                    stringId = string.Empty;
                     value = string.Empty;
 
                     if ((line >= 2) && (columnNo == 0))
                     {
-                        DebugLog.TraceErr(String.Format("{0} Not found this language Id, {1}", s, languageId));
+                        DebugLog.TraceErr(String.Format("{0} Not found this language Id, {1}", myMethod, languageId));
                         return;
                     }
                 }
@@ -304,7 +302,7 @@ namespace FTSWTool
             // An empty result keeps the previous dictionary and languageId.
             if (dic.Count <= 0)
             {
-                DebugLog.TraceErr(String.Format("{0} Failed to create localized dictionary", s));
+                DebugLog.TraceErr(String.Format("{0} Failed to create localized dictionary", myMethod));
                 return;
             }
 
@@ -401,8 +399,8 @@ namespace FTSWTool
         /// </summary>
         public bool InitializeHelpFilesForFirstAppLaunch()
         {
-            string s = String.Format("({0}:{1})", className, MethodBase.GetCurrentMethod().Name);
-            DebugLog.TraceDbg(s);
+            string myMethod = String.Format("({0}:{1})", className, MethodBase.GetCurrentMethod().Name);
+            DebugLog.TraceDbg(myMethod);
 
             string helpRootDirPath = Path.Combine(Application.StartupPath, HELPROOTDIRNAME);
 
@@ -414,7 +412,7 @@ namespace FTSWTool
                 }
                 catch (Exception ex)
                 {
-                    DebugLog.TraceErr(String.Format("{0} Exception, {1}", s, ex.ToString()));
+                    DebugLog.TraceErr(String.Format("{0} Exception, {1}", myMethod, ex.ToString()));
                     return false;
                 }
             }
@@ -431,7 +429,7 @@ namespace FTSWTool
                     }
                     catch (Exception ex)
                     {
-                        DebugLog.TraceErr(String.Format("{0} Exception, {1}", s, ex.ToString()));
+                        DebugLog.TraceErr(String.Format("{0} Exception, {1}", myMethod, ex.ToString()));
                         return false;
                     }
                 }
@@ -476,7 +474,7 @@ namespace FTSWTool
                     }
                     if (srcBuf == null)
                     {
-                        DebugLog.TraceErr(String.Format("{0} No help file", s));
+                        DebugLog.TraceErr(String.Format("{0} No help file", myMethod));
                         return false;
                     }
 
@@ -488,7 +486,7 @@ namespace FTSWTool
                     }
                     catch (Exception ex)
                     {
-                        DebugLog.TraceErr(String.Format("{0} Exception, {1}", s, ex.ToString()));
+                        DebugLog.TraceErr(String.Format("{0} Exception, {1}", myMethod, ex.ToString()));
                         return false;
                     }
                     finally
@@ -535,7 +533,7 @@ namespace FTSWTool
                     }
                     if (srcBuf == null)
                     {
-                        DebugLog.TraceErr(String.Format("{0} No help(admin) file", s));
+                        DebugLog.TraceErr(String.Format("{0} No help(admin) file", myMethod));
                         return false;
                     }
 
@@ -547,7 +545,7 @@ namespace FTSWTool
                     }
                     catch (Exception ex)
                     {
-                        DebugLog.TraceErr(String.Format("{0} Exception, {1}", s, ex.ToString()));
+                        DebugLog.TraceErr(String.Format("{0} Exception, {1}", myMethod, ex.ToString()));
                         return false;
                     }
                     finally
@@ -594,7 +592,7 @@ namespace FTSWTool
                     }
                     if (srcBuf == null)
                     {
-                        DebugLog.TraceErr(String.Format("{0} No Trademarks file", s));
+                        DebugLog.TraceErr(String.Format("{0} No Trademarks file", myMethod));
                         return false;
                     }
 
@@ -606,7 +604,7 @@ namespace FTSWTool
                     }
                     catch (Exception ex)
                     {
-                        DebugLog.TraceErr(String.Format("{0} Exception, {1}", s, ex.ToString()));
+                        DebugLog.TraceErr(String.Format("{0} Exception, {1}", myMethod, ex.ToString()));
                         return false;
                     }
                     finally

@@ -58,11 +58,9 @@ char *pedal_dir(void)
 {
     const char *d = getenv("FTSW_PEDAL_DIR");
     struct stat st;
-    char *abs;
     if (!d || !*d || stat(d, &st) != 0 || !S_ISDIR(st.st_mode))
         return NULL;
-    abs = realpath(d, NULL);
-    return abs;
+    return realpath(d, NULL);
 }
 
 int pedal_parse_name(const char *name, uint16_t *vendor, uint16_t *product)

@@ -122,7 +122,7 @@ char *pedal_dir(void);
 /* True when name is VVVV_PPPP or VVVV_PPPP_anything; fills the ids. */
 int pedal_parse_name(const char *name, uint16_t *vendor, uint16_t *product);
 
-/* ---- user32 (user32.c) ---- */
+/* ---- user32 (x11.c) ---- */
 BOOL post_message(HWND hwnd, UINT msg, WPARAM wparam, LPARAM lparam, int *error);
 
 /* ---- keys (keys.c) ---- */

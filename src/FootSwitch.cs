@@ -66,7 +66,7 @@ namespace FTSWTool
         /// Posted by the read thread to the window given to InitializeFootSwitch when a read finds
         /// the device disconnected.
         /// </summary>
-        private const uint WM_FOOTSWITCH_REMOVED = 0x0403;
+        internal const uint WM_FOOTSWITCH_REMOVED = 0x0403;
 
         /// <summary>
         /// Unlisted types give 0x0000. H and N variants share a product ID and are told apart only

@@ -12,8 +12,8 @@ namespace FTSWTool
     {
         private static readonly string className = "KeyboardHook";
 
-        private const uint WM_HOOK_KEYDOWN = 0x0401;
-        private const uint WM_HOOK_KEYUP = 0x0402;
+        internal const uint WM_HOOK_KEYDOWN = 0x0401;
+        internal const uint WM_HOOK_KEYUP = 0x0402;
 
         private IntPtr hHook = IntPtr.Zero;
         private IntPtr hWindow = IntPtr.Zero;

@@ -169,13 +169,13 @@ namespace FTSWTool
 
 			// Key events arrive as two private window messages: the first means key down, the
 			// second key up. LParam carries the virtual key and WParam the scan code.
-			if (m.Msg == 0x0401 || m.Msg == 0x0402)
+			if (m.Msg == KeyboardHook.WM_HOOK_KEYDOWN || m.Msg == KeyboardHook.WM_HOOK_KEYUP)
 			{
 				int keyState = Common.WM_KEYDOWN;
-				if (m.Msg == 0x0401){
+				if (m.Msg == KeyboardHook.WM_HOOK_KEYDOWN){
 					keyState = Common.WM_KEYDOWN;
 				}
-				else if (m.Msg == 0x0402){
+				else if (m.Msg == KeyboardHook.WM_HOOK_KEYUP){
 					keyState = Common.WM_KEYUP;
 				}
 
@@ -208,7 +208,7 @@ namespace FTSWTool
 
 			// Private message handled as device removal, through the same debounce timer as
 			// arrival.
-			if (m.Msg == 0x0403)
+			if (m.Msg == FootSwitch.WM_FOOTSWITCH_REMOVED)
 			{
 				DebugLog.TraceDbg("WM_DEVICE_NOT_CONNECTED");
 				DeviceRemoved();
@@ -378,8 +378,8 @@ namespace FTSWTool
 
 			if (checkTemplate)
 			{
-				Template saveTemplate = templateList.GetTemplate(GetSelectedTargetComboBoxItem());
-				if (saveTemplate != null && !template.EqualTemplate(saveTemplate))
+				Template storedTemplate = templateList.GetTemplate(GetSelectedTargetComboBoxItem());
+				if (storedTemplate != null && !template.EqualTemplate(storedTemplate))
 				{
 					DialogResult ret = MessageForm.Show(Localize.GetString("IDS_Message_SaveTemplate"), Localize.GetString("IDS_AppName_Title"), MessageBoxButtons.YesNoCancel, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button1);
 					if (ret == DialogResult.Yes)
@@ -410,8 +410,7 @@ namespace FTSWTool
 				ResetTargetComboBox(Settings.GetInstance().lastSelectedTemplate);
 			}
 
-			string deviceName = ConvertDeviceComboBoxItemToDeviceName(deviceComboBox.Text);
-			Settings.GetInstance().lastSelectedDevice = deviceName;
+			Settings.GetInstance().lastSelectedDevice = ConvertDeviceComboBoxItemToDeviceName(deviceComboBox.Text);
 
 			// Updated only after the cancel path has had its chance to return.
 			selectedDeviceComboBox = deviceComboBox.Text;
@@ -506,7 +505,7 @@ namespace FTSWTool
 							string restoreTargetComboBoxSelectedItem = selectedTargetComboBox;
 							if (!targetComboBox.Items.Contains(restoreTargetComboBoxSelectedItem))
 							{
-								restoreTargetComboBoxSelectedItem += " *";
+								restoreTargetComboBoxSelectedItem += EDITEDMARK;
 							}
 							targetComboBox.SelectedItem = restoreTargetComboBoxSelectedItem;
 							ResetSelectedTargetComboBoxItem();
@@ -516,8 +515,8 @@ namespace FTSWTool
 				}
 				else
 				{
-					Template saveTemplate = templateList.GetTemplate(selectedTargetComboBox);
-					if (saveTemplate != null && !template.EqualTemplate(saveTemplate))
+					Template storedTemplate = templateList.GetTemplate(selectedTargetComboBox);
+					if (storedTemplate != null && !template.EqualTemplate(storedTemplate))
 					{
 						DialogResult ret = MessageForm.Show(Localize.GetString("IDS_Message_SaveTemplate"), Localize.GetString("IDS_AppName_Title"), MessageBoxButtons.YesNoCancel, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button1);
 						if (ret == DialogResult.Yes)
@@ -534,7 +533,7 @@ namespace FTSWTool
 							string restoreTargetComboBoxSelectedItem = selectedTargetComboBox;
 							if (!targetComboBox.Items.Contains(restoreTargetComboBoxSelectedItem))
 							{
-								restoreTargetComboBoxSelectedItem += " *";
+								restoreTargetComboBoxSelectedItem += EDITEDMARK;
 							}
 							targetComboBox.SelectedItem = restoreTargetComboBoxSelectedItem;
 							ResetSelectedTargetComboBoxItem();
@@ -858,11 +857,11 @@ namespace FTSWTool
 			// ResetOperationModeComboBox reads these values back.
 			if (opModeComboBox.SelectedIndex == OPMODECOMBOINDEX_VENDOR)
 			{
-				templateDevice.defaultUsbMode = 0x08;
+				templateDevice.defaultUsbMode = FootSwitch.USBMODE_HID_VENDOR;
 			}
 			else
 			{
-				templateDevice.defaultUsbMode = 0x18;
+				templateDevice.defaultUsbMode = FootSwitch.USBMODE_HID_VENDOR | FootSwitch.USBMODE_HID_KEYBOARD;
 			}
 
 			selectedOpModeComboBox = opModeComboBox.Text;
@@ -1575,8 +1574,8 @@ namespace FTSWTool
 			string methodName = string.Format("({0}:{1})", MainForm.className, MethodBase.GetCurrentMethod().Name);
 			DebugLog.TraceDbg(methodName);
 
-			string helpLinkFile = Localize.GetInstance().GetTrademarksFilePath();
-			if (!File.Exists(helpLinkFile))
+			string trademarksFile = Localize.GetInstance().GetTrademarksFilePath();
+			if (!File.Exists(trademarksFile))
 			{
 				DebugLog.TraceErr(string.Format("{0} Not exist trademarks file", methodName));
 				return;
@@ -1584,7 +1583,7 @@ namespace FTSWTool
 
 			try
 			{
-				Process.Start(helpLinkFile);
+				Process.Start(trademarksFile);
 			}
 			catch (Exception ex)
 			{
@@ -1691,14 +1690,14 @@ namespace FTSWTool
 			// "File" - "New Template"
 			newTemplateMenuItem = new ToolStripMenuItem();
 			newTemplateMenuItem.Text = Localize.GetString("IDS_Menu_File_NewTemplate");
-			newTemplateMenuItem.ShortcutKeys = (Keys)(Keys.Control | Keys.N);
+			newTemplateMenuItem.ShortcutKeys = Keys.Control | Keys.N;
 			newTemplateMenuItem.Image = Properties.Resources.TB_New;
 			newTemplateMenuItem.Click += new EventHandler(MenuItem_Click);
 			fileMenu.DropDownItems.Add(newTemplateMenuItem);
 			// "File" - "Load Template"
 			loadTemplateMenuItem = new ToolStripMenuItem();
 			loadTemplateMenuItem.Text = Localize.GetString("IDS_Menu_File_LoadTemplate");
-			loadTemplateMenuItem.ShortcutKeys = (Keys)(Keys.Control | Keys.T);
+			loadTemplateMenuItem.ShortcutKeys = Keys.Control | Keys.T;
 			loadTemplateMenuItem.Image = Properties.Resources.TB_Import;
 			loadTemplateMenuItem.Click += new EventHandler(MenuItem_Click);
 			fileMenu.DropDownItems.Add(loadTemplateMenuItem);
@@ -1963,11 +1962,10 @@ namespace FTSWTool
 			targetLabel.Text = Localize.GetString("IDS_Target") + ":";
 			targetComboBox.Left = targetLabel.Right + 10;
 
-			// currnet device
-			string currentDevice = Localize.GetString("IDS_Curret_Device");
+			// current device
 			// Widens the target combo to fit the current-device text plus 30 px. It never narrows
 			// it.
-			int currentDeviceWidth = Utility.MeasureStringWidth(currentDevice, targetComboBox.Font);
+			int currentDeviceWidth = Utility.MeasureStringWidth(Localize.GetString("IDS_Curret_Device"), targetComboBox.Font);
 			currentDeviceWidth += 30;
 			if (targetComboBox.Width < currentDeviceWidth)
 			{
@@ -1979,8 +1977,7 @@ namespace FTSWTool
 
 			// InfoPictureBox
 			infoPictureBox.SizeMode = PictureBoxSizeMode.Zoom;
-			Bitmap infoBmp = Bitmap.FromHicon(SystemIcons.Information.Handle);
-			infoPictureBox.Image = infoBmp;
+			infoPictureBox.Image = Bitmap.FromHicon(SystemIcons.Information.Handle);
 
 			// shortCutKeyListView
 			this.shortCutKeyListView.View = View.Details;
@@ -1995,8 +1992,7 @@ namespace FTSWTool
 			this.shortCutKeyListView.Columns.Add(Localize.GetString("IDS_KeyAction_Long"));
 			// The shortcut column takes the remainder. With the designer width of 480: 480 − 30 −
 			// 80 − 3 × 55 = 205, less 5 gives 200.
-			int width = 0;
-			width = this.shortCutKeyListView.Size.Width;
+			int width = this.shortCutKeyListView.Size.Width;
 			this.shortCutKeyListView.Columns[0].Width = LISTVIEWBUTTONWIDTH;
 			width -= this.shortCutKeyListView.Columns[0].Width;
 			this.shortCutKeyListView.Columns[1].Width = LISTVIEWPEDALWIDTH;
@@ -2053,7 +2049,7 @@ namespace FTSWTool
 		//--------------------------------------------------------------------//
 		// ResetDeviceComboBox
 		//--------------------------------------------------------------------//
-		private void ResetDeviceComboBox(string selectedTitle)
+		private void ResetDeviceComboBox(string selectedDeviceName)
 		{
 			DebugLog.TraceDbg(string.Format("({0}:{1})", MainForm.className, MethodBase.GetCurrentMethod().Name));
 
@@ -2080,14 +2076,14 @@ namespace FTSWTool
 					deviceComboBox.Items.Add(deviceItemName);
 				}
 
-				// An empty or unknown title selects the first device.
-				if (selectedTitle.Length <= 0)
+				// An empty or unknown name selects the first device.
+				if (selectedDeviceName.Length <= 0)
 				{
 					deviceComboBox.SelectedIndex = 0;
 				}
 				else
 				{
-					String deviceItemName = ConvertDeviceNameToDeviceComboBoxItem(selectedTitle);
+					String deviceItemName = ConvertDeviceNameToDeviceComboBoxItem(selectedDeviceName);
 					if (deviceComboBox.Items.Contains(deviceItemName))
 					{
 						deviceComboBox.SelectedItem = deviceItemName;
@@ -2101,8 +2097,7 @@ namespace FTSWTool
 
 			selectDeviceComboBox = false;
 
-			string deviceName = ConvertDeviceComboBoxItemToDeviceName(deviceComboBox.Text);
-			Settings.GetInstance().lastSelectedDevice = deviceName;
+			Settings.GetInstance().lastSelectedDevice = ConvertDeviceComboBoxItemToDeviceName(deviceComboBox.Text);
 		}
 
 		//--------------------------------------------------------------------//
@@ -2121,8 +2116,8 @@ namespace FTSWTool
 				targetComboBox.Items.Add(Localize.GetString("IDS_Curret_Device"));
 			}
 
-			string deviceComboBoxItem = ConvertDeviceComboBoxItemToDeviceName(deviceComboBox.Text);
-			List<string> templateTitleList = templateList.GetTemplateTitleList(deviceComboBoxItem);
+			string deviceName = ConvertDeviceComboBoxItemToDeviceName(deviceComboBox.Text);
+			List<string> templateTitleList = templateList.GetTemplateTitleList(deviceName);
 			foreach (string templateTitle in templateTitleList)
 			{
 				targetComboBox.Items.Add(templateTitle);
@@ -2192,7 +2187,7 @@ namespace FTSWTool
 			string itemName = GetSelectedTargetComboBoxItem();
 			if (IsEditedTemplate())
 			{
-				itemName += " *";
+				itemName += EDITEDMARK;
 			}
 
 			// Combo items are strings, so the entry is replaced rather than edited: insert at the
@@ -2300,22 +2295,22 @@ namespace FTSWTool
 			string pedalString = string.Empty;
 
 			// Pedal ids run from 0 to 3; any other id gives an empty name.
-			if (templateButton.id == 0)
+			if (templateButton.id == FootSwitch.FS_ID_LEFT)
 			{
 				pedalString = Localize.GetString("IDS_Pedal_LEFT");
 			}
 
-			if (templateButton.id == 1)
+			if (templateButton.id == FootSwitch.FS_ID_RIGHT)
 			{
 				pedalString = Localize.GetString("IDS_Pedal_RIGHT");
 			}
 
-			if (templateButton.id == 2)
+			if (templateButton.id == FootSwitch.FS_ID_CENTER)
 			{
 				pedalString = Localize.GetString("IDS_Pedal_CENTER");
 			}
 
-			if (templateButton.id == 3)
+			if (templateButton.id == FootSwitch.FS_ID_TOP)
 			{
 				pedalString = Localize.GetString("IDS_Pedal_TOP");
 			}
@@ -2394,8 +2389,8 @@ namespace FTSWTool
 			else if (templateShortCut.page == Common.USAGEPAGE_CONSUMER && templateShortCut.keyCodeList.Count >= 2)
 			{
 				// Low byte first: bytes 0x34 and 0x12 give 0x1234.
-				Int16 usageTop = (Int16)((byte)(templateShortCut.keyCodeList[0]) | ((byte)(templateShortCut.keyCodeList[1]) << 8));
-				KeyInfo keyInfo = ShortCutKeyList.GetInstance().GetKeyInfo(usageTop);
+				Int16 consumerUsage = (Int16)(templateShortCut.keyCodeList[0] | (templateShortCut.keyCodeList[1] << 8));
+				KeyInfo keyInfo = ShortCutKeyList.GetInstance().GetKeyInfo(consumerUsage);
 				if (keyInfo != null)
 				{
 					if (shortCutKeyString.Length > 0)
@@ -2416,16 +2411,16 @@ namespace FTSWTool
 		{
 			string shortCutKeyString = string.Empty;
 
-			string allowString = string.Empty;
+			string arrowString = string.Empty;
 			string keyString = string.Empty;
 
 			if (isDown)
 			{
-				allowString = Localize.GetString("IDS_SpecialKey_AllowDown");
+				arrowString = Localize.GetString("IDS_SpecialKey_AllowDown");
 			}
 			else
 			{
-				allowString = Localize.GetString("IDS_SpecialKey_AllowUp");
+				arrowString = Localize.GetString("IDS_SpecialKey_AllowUp");
 			}
 			keyString = GetShortCutKeyString(templateShortCut);
 
@@ -2433,7 +2428,7 @@ namespace FTSWTool
 			// stays empty.
 			if (keyString.Length > 0)
 			{
-				shortCutKeyString += allowString;
+				shortCutKeyString += arrowString;
 				shortCutKeyString += keyString;
 			}
 
@@ -2479,10 +2474,8 @@ namespace FTSWTool
 			{
 				TemplateButton templateButton = templateDevice.buttonList[i];
 
-				string pedalString = string.Empty;
-				string shortCutKeyString = string.Empty;
-				pedalString = GetPedalString(templateButton);
-				shortCutKeyString = GetShortCutKeyString(templateButton.shortCut);
+				string pedalString = GetPedalString(templateButton);
+				string shortCutKeyString = GetShortCutKeyString(templateButton.shortCut);
 
 				// Column 0 holds the clear button and columns 3 to 5 the radio panel, so their
 				// text stays empty.
@@ -2496,13 +2489,13 @@ namespace FTSWTool
 				// Inverse of the mapping in listViewRadioButtonPanel_CheckedChanged. Any other
 				// type checks the first radio button.
 				int buttonIndex = 0;
-				if (templateButton.shortCut.type == 0) {
+				if (templateButton.shortCut.type == FootSwitch.FS_ST_TYPE0) {
 					buttonIndex = 2;
 				}
-				if (templateButton.shortCut.type == 1) {
+				if (templateButton.shortCut.type == FootSwitch.FS_ST_TYPE1) {
 					buttonIndex = 0;
 				}
-				if (templateButton.shortCut.type == 2) {
+				if (templateButton.shortCut.type == FootSwitch.FS_ST_TYPE2) {
 					buttonIndex = 1;
 				}
 
@@ -2557,10 +2550,7 @@ namespace FTSWTool
 
 			TemplateButton templateButton = templateDevice.buttonList[row];
 
-			string shortCutKeyString = string.Empty;
-			shortCutKeyString = GetShortCutKeyString(templateButton.shortCut);
-
-			shortCutKeyListView.Items[row].SubItems[2].Text = shortCutKeyString;
+			shortCutKeyListView.Items[row].SubItems[2].Text = GetShortCutKeyString(templateButton.shortCut);
 
 			return;
 		}
@@ -2592,12 +2582,12 @@ namespace FTSWTool
 			// Bit 0x10 selects keyboard, and exactly 0x08 selects vendor. So 0x18 gives keyboard,
 			// 0x08 gives vendor, and 0x00 gives neither, in which case the combo keeps its
 			// selection.
-			if ((templateDevice.defaultUsbMode & 0x10) == 0x10)
+			if ((templateDevice.defaultUsbMode & FootSwitch.USBMODE_HID_KEYBOARD) == FootSwitch.USBMODE_HID_KEYBOARD)
 			{
 				selectedIndex = OPMODECOMBOINDEX_KEYBOARD;
 			}
 
-			if (templateDevice.defaultUsbMode == 0x08)
+			if (templateDevice.defaultUsbMode == FootSwitch.USBMODE_HID_VENDOR)
 			{
 				selectedIndex = OPMODECOMBOINDEX_VENDOR;
 			}
@@ -2701,14 +2691,14 @@ namespace FTSWTool
 					return;
 				}
 
-				Template template1 = templateList.GetTemplate(templateTitle);
-				if (template1 == null)
+				Template storedTemplate = templateList.GetTemplate(templateTitle);
+				if (storedTemplate == null)
 				{
 					return;
 				}
 
 				template = new Template();
-				template.CopyTemplate(template1);
+				template.CopyTemplate(storedTemplate);
 			}
 		}
 
@@ -2817,11 +2807,10 @@ namespace FTSWTool
 			string methodName = string.Format("({0}:{1})", MainForm.className, MethodBase.GetCurrentMethod().Name);
 			DebugLog.TraceDbg(string.Format("{0} 0x{1:X2} 0x{2:X2} 0x{3:X2}", methodName, keyState, (int)keys, scanCode));
 
-			KeyInfo keyInfo = null;
 			// The key is first looked up by virtual key. If that entry carries a scan code, the
 			// lookup is repeated by scan code. This separates keys that share a virtual key and
 			// differ only in scan code.
-			keyInfo = ShortCutKeyList.GetInstance().GetKeyInfo(keys);
+			KeyInfo keyInfo = ShortCutKeyList.GetInstance().GetKeyInfo(keys);
 			if (keyInfo == null)
 			{
 				DebugLog.TraceDbg(string.Format("{0} Unknown key event", methodName));
@@ -2910,7 +2899,7 @@ namespace FTSWTool
 						templateShortCut.page = Common.USAGEPAGE_KBD;
 						// At most six keys are kept. Further keys are ignored, yet the call still
 						// returns true.
-						if (templateShortCut.keyCodeList.Count < 6)
+						if (templateShortCut.keyCodeList.Count < FootSwitch.MAX_NUMOFKEYCODE)
 						{
 							templateShortCut.keyCodeList.Add(usageId);
 						}
@@ -3126,8 +3115,8 @@ namespace FTSWTool
 					int maxRetryCount = 5;
 					while (footSwitch.GetHidListCount() > 0)
 					{
-						int dev = 0;
-						for (dev = 0; dev < maxRetryCount; dev++)
+						int retry = 0;
+						for (retry = 0; retry < maxRetryCount; retry++)
 						{
 							if (footSwitch.ReadRecorderSerialId())
 							{
@@ -3137,12 +3126,12 @@ namespace FTSWTool
 							}
 							else
 							{
-								DebugLog.TraceErr(string.Format("{0} Failed to read RecorderSerialId {1}", methodName, dev));
+								DebugLog.TraceErr(string.Format("{0} Failed to read RecorderSerialId {1}", methodName, retry));
 								System.Threading.Thread.Sleep(50);
 							}
 						}
 
-						if (dev < maxRetryCount)
+						if (retry < maxRetryCount)
 						{
 							break;
 						}
@@ -3162,18 +3151,18 @@ namespace FTSWTool
 					// The settings are read up to three times, 200 ms apart. If every attempt
 					// fails, the pedal is closed and treated as absent.
 					int maxRetryCount = 3;
-					int dev = 0;
-					for (dev = 0; dev < maxRetryCount; dev++)
+					int retry = 0;
+					for (retry = 0; retry < maxRetryCount; retry++)
 					{
 						if (footSwitch.ResetDeviceSettings())
 						{
 							break;
 						}
 
-						DebugLog.TraceErr(string.Format("{0} Failed to reset device settings {1}", methodName, dev));
+						DebugLog.TraceErr(string.Format("{0} Failed to reset device settings {1}", methodName, retry));
 						System.Threading.Thread.Sleep(200);
 					}
-					if (dev >= maxRetryCount)
+					if (retry >= maxRetryCount)
 					{
 						DebugLog.TraceErr(string.Format("{0} Failed to reset device settings", methodName));
 						footSwitch.CloseFootSwitch();
@@ -3283,7 +3272,7 @@ namespace FTSWTool
 			if (regKeyboardHook)
 			{
 				editShortCut.ClearTemplateShortCut();
-				keyboardHook.RegisterKeyboardHook(this.Handle, (mainTabControl.SelectedIndex == 1));
+				keyboardHook.RegisterKeyboardHook(this.Handle, (mainTabControl.SelectedIndex == MAINTABINDEX_TEST));
 			}
 			else
 			{
@@ -3377,8 +3366,7 @@ namespace FTSWTool
 				return false;
 			}
 
-			TemplateDevice templateDevice = null;
-			templateDevice = template.GetTemplateDevice(footSwitch.deviceName);
+			TemplateDevice templateDevice = template.GetTemplateDevice(footSwitch.deviceName);
 			if (templateDevice == null)
 			{
 				DebugLog.TraceErr(string.Format("{0} Not found TemplateDevice", methodName));
@@ -3558,8 +3546,7 @@ namespace FTSWTool
 			// Save As.
 			foreach (TemplateDevice newTemplateTemplateDevice in newTemplate.deviceList)
 			{
-				TemplateDevice templateDevice = null;
-				templateDevice = template.GetTemplateDevice(newTemplateTemplateDevice.name);
+				TemplateDevice templateDevice = template.GetTemplateDevice(newTemplateTemplateDevice.name);
 				if (templateDevice != null)
 				{
 					templateDevice.CopyTemplateDevice(newTemplateTemplateDevice);
@@ -3650,8 +3637,7 @@ namespace FTSWTool
 					// other devices keep their defaults. Only this device's entry takes the
 					// pedal's settings.
 					newTemplate.CopyTemplate(templateList.GetDefaultTemplate());
-					TemplateDevice templateDevice = null;
-					templateDevice = newTemplate.GetTemplateDevice(footSwitch.deviceName);
+					TemplateDevice templateDevice = newTemplate.GetTemplateDevice(footSwitch.deviceName);
 					if (templateDevice == null)
 					{
 						DebugLog.TraceErr(string.Format("{0} No templateDevice", methodName));
@@ -3749,10 +3735,8 @@ namespace FTSWTool
 			}
 
 			string message = string.Empty;
-			string dateTime = string.Empty;
 			// The timestamp includes hundredths of a second.
-			dateTime = System.DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss.ff");
-			message += dateTime;
+			message += System.DateTime.Now.ToString("yyyy/MM/dd HH:mm:ss.ff");
 			message += ": ";
 			message += logMsg;
 			message += Environment.NewLine;
@@ -3819,8 +3803,8 @@ namespace FTSWTool
 			}
 			else
 			{
-				Template saveTemplate = templateList.GetTemplate(GetSelectedTargetComboBoxItem());
-				if (saveTemplate != null && !template.EqualTemplate(saveTemplate))
+				Template storedTemplate = templateList.GetTemplate(GetSelectedTargetComboBoxItem());
+				if (storedTemplate != null && !template.EqualTemplate(storedTemplate))
 				{
 					DialogResult ret = MessageForm.Show(Localize.GetString("IDS_Message_SaveTemplate"), Localize.GetString("IDS_AppName_Title"), MessageBoxButtons.YesNoCancel, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button1);
 					if (ret == DialogResult.Yes)
@@ -3850,8 +3834,8 @@ namespace FTSWTool
 		{
 			// The centre of the form in screen coordinates. For example, Location (100, 50) and
 			// Size (920, 530) give (560, 315).
-			Point p = new Point(this.Location.X + this.Size.Width / 2, this.Location.Y + this.Size.Height / 2);
-			FloatingMsgForm.ShowFloatingMessage(msg, MessageBoxIcon.Information, interval, p);
+			Point center = new Point(this.Location.X + this.Size.Width / 2, this.Location.Y + this.Size.Height / 2);
+			FloatingMsgForm.ShowFloatingMessage(msg, MessageBoxIcon.Information, interval, center);
 		}
 
 		//--------------------------------------------------------------------//
@@ -3864,21 +3848,21 @@ namespace FTSWTool
 
 			bool editedTemplate = false;
 
-			Template originalTempalte = null;
-			Template editingTempalte = null;
+			Template originalTemplate = null;
+			Template editingTemplate = null;
 			if (appMode == AppMode.Setting && SelectedCurrentFootSwitch())
 			{
-				originalTempalte = footSwitch.template;
-				editingTempalte = template;
+				originalTemplate = footSwitch.template;
+				editingTemplate = template;
 			}
 			else
 			{
-				originalTempalte = templateList.GetTemplate(GetSelectedTargetComboBoxItem());
-				editingTempalte = this.template;
+				originalTemplate = templateList.GetTemplate(GetSelectedTargetComboBoxItem());
+				editingTemplate = this.template;
 			}
 
 			// With either side missing, the template counts as unedited.
-			if (originalTempalte == null || editingTempalte == null)
+			if (originalTemplate == null || editingTemplate == null)
 			{
 				DebugLog.TraceErr(string.Format("{0} Invalid template", methodName));
 				return editedTemplate;
@@ -3889,11 +3873,11 @@ namespace FTSWTool
 			// touching the working copy.
 			if (editListViewRow >= 0)
 			{
-				Template editingTempalteDb = new Template();
-				editingTempalteDb.CopyTemplate(editingTempalte);
+				Template editingTemplateCopy = new Template();
+				editingTemplateCopy.CopyTemplate(editingTemplate);
 
 				string deviceName = ConvertDeviceComboBoxItemToDeviceName(deviceComboBox.Text);
-				TemplateDevice templateDevice = editingTempalteDb.GetTemplateDevice(deviceName);
+				TemplateDevice templateDevice = editingTemplateCopy.GetTemplateDevice(deviceName);
 				if (templateDevice != null && templateDevice.buttonList.Count > editListViewRow)
 				{
 					TemplateButton templateButton = templateDevice.buttonList[editListViewRow];
@@ -3903,10 +3887,10 @@ namespace FTSWTool
 					templateButton.shortCut.CopyTemplateShortCut(editShortCut);
 					templateButton.shortCut.type = type;
 
-					editingTempalte = editingTempalteDb;
+					editingTemplate = editingTemplateCopy;
 				}
 			}
-			editedTemplate = !originalTempalte.EqualTemplate(editingTempalte);
+			editedTemplate = !originalTemplate.EqualTemplate(editingTemplate);
 			return editedTemplate;
 		}
 

@@ -802,13 +802,13 @@ namespace FTSWTool
 			// ResetShortCutKeyListView applies the inverse, so both must change together.
 			byte type = 0;
 			if (e.checkedIndex == 0) {
-				type = 1;
+				type = FootSwitch.FS_ST_TYPE1;
 			}
 			if (e.checkedIndex == 1) {
-				type = 2;
+				type = FootSwitch.FS_ST_TYPE2;
 			}
 			if (e.checkedIndex == 2) {
-				type = 0;
+				type = FootSwitch.FS_ST_TYPE0;
 			}
 
 			// Written straight into the working copy, not into editShortCut.

@@ -16,10 +16,10 @@ namespace FTSWTool.Tests
                 KeyboardHook keyboardHook = new KeyboardHook();
                 keyboardHook.RegisterKeyboardHook(window.Handle, true);
                 Harness.Xdotool("key a");
-                Assert.IsTrue(Harness.WaitFor(() => window.messages.Exists(m => m.Msg == 0x0402)));
+                Assert.IsTrue(Harness.WaitFor(() => window.messages.Exists(m => m.Msg == KeyboardHook.WM_HOOK_KEYUP)));
                 keyboardHook.UnregisterKeyboardHook();
 
-                Message down = window.messages.Find(m => m.Msg == 0x0401);
+                Message down = window.messages.Find(m => m.Msg == KeyboardHook.WM_HOOK_KEYDOWN);
                 Assert.AreEqual(0x1E, (int)down.WParam);
                 Assert.AreEqual((int)Keys.A, (int)down.LParam);
 

@@ -97,10 +97,10 @@ namespace FTSWTool.Tests
             ShortCutListView.Focus();
             ShortCutListView.Items[0].Selected = true;
             Harness.Call(form, "listViewClearButton_Click", null, EventArgs.Empty);
-            PostKey(0x0401, Keys.LControlKey, 0x1D);
-            PostKey(0x0401, Keys.B, 0x30);
-            PostKey(0x0402, Keys.B, 0x30);
-            PostKey(0x0402, Keys.LControlKey, 0x1D);
+            PostKey(KeyboardHook.WM_HOOK_KEYDOWN, Keys.LControlKey, 0x1D);
+            PostKey(KeyboardHook.WM_HOOK_KEYDOWN, Keys.B, 0x30);
+            PostKey(KeyboardHook.WM_HOOK_KEYUP, Keys.B, 0x30);
+            PostKey(KeyboardHook.WM_HOOK_KEYUP, Keys.LControlKey, 0x1D);
             string expected = "[" + Localize.GetString("IDS_SpecialKey_Ctrl") + "]+[B]";
             Harness.WaitFor(() => ShortCutListView.Items[0].SubItems[2].Text == expected);
             Assert.AreEqual(expected, ShortCutListView.Items[0].SubItems[2].Text);
@@ -122,8 +122,8 @@ namespace FTSWTool.Tests
             ShortCutListView.Focus();
             ShortCutListView.Items[0].Selected = true;
             Harness.Call(form, "listViewClearButton_Click", null, EventArgs.Empty);
-            PostKey(0x0401, Keys.F5, 0x3F);
-            PostKey(0x0402, Keys.F5, 0x3F);
+            PostKey(KeyboardHook.WM_HOOK_KEYDOWN, Keys.F5, 0x3F);
+            PostKey(KeyboardHook.WM_HOOK_KEYUP, Keys.F5, 0x3F);
             Assert.IsTrue(Harness.WaitFor(() => ShortCutListView.Items[0].SubItems[2].Text == "[F5]"));
 
             // A click on another row under Mono: Enter while the row is in edit, then the
@@ -180,10 +180,10 @@ namespace FTSWTool.Tests
             Harness.Get<TabControl>(form, "mainTabControl").SelectedIndex = 1;
             TextBox logTextBox = Harness.Get<TextBox>(form, "logTextBox");
 
-            PostKey(0x0401, Keys.F3, 0x3D);
-            PostKey(0x0402, Keys.F3, 0x3D);
-            PostKey(0x0401, Keys.F9, 0x43);
-            PostKey(0x0402, Keys.F9, 0x43);
+            PostKey(KeyboardHook.WM_HOOK_KEYDOWN, Keys.F3, 0x3D);
+            PostKey(KeyboardHook.WM_HOOK_KEYUP, Keys.F3, 0x3D);
+            PostKey(KeyboardHook.WM_HOOK_KEYDOWN, Keys.F9, 0x43);
+            PostKey(KeyboardHook.WM_HOOK_KEYUP, Keys.F9, 0x43);
             Assert.IsTrue(Harness.WaitFor(() => logTextBox.Text.Contains("[F3]")));
             Harness.WaitFor(() => false, 300);
             Assert.IsFalse(logTextBox.Text.Contains("[F9]"));

@@ -109,7 +109,7 @@ namespace FTSWTool.Tests
                 Assert.IsTrue(footSwitch.InitializeFootSwitch(window.Handle));
 
                 File.Delete(Harness.PedalPath(Harness.RS28H));
-                Assert.IsTrue(Harness.WaitFor(() => window.messages.Exists(m => m.Msg == 0x0403)));
+                Assert.IsTrue(Harness.WaitFor(() => window.messages.Exists(m => m.Msg == FootSwitch.WM_FOOTSWITCH_REMOVED)));
                 Assert.IsFalse(footSwitch.ReadRecorderSerialId());
                 footSwitch.CloseFootSwitch();
             }
